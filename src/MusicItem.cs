@@ -1,0 +1,19 @@
+using System.Windows.Media.Imaging;
+
+namespace Winplayer
+{
+    /// <summary>
+    /// One row of the song list, as MainContent fills it from the library.
+    /// </summary>
+    public class MusicItem
+    {
+        public string Number { get; set; }
+        public string Title { get; set; }
+        public string Artist { get; set; }
+        public string Album { get; set; }
+        public string Duration { get; set; }
+        public string PlayCount { get; set; }
+        public string TrackNumber { get; set; }
+        public BitmapImage AlbumArtImage { get; set; }
+    }
+}
