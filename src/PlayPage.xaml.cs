@@ -109,13 +109,24 @@ namespace Winplayer
                 mindex = int.Parse(currentSongIndex) - 1;
                 _playingSong = library.Songs[mindex];
                 _historyItemLaunch = true;
+                IsPause = false;
             }
             else
             {
                 if (MediaPlayer.State == MediaState.Playing || MediaPlayer.State == MediaState.Paused)
                 {
+                    _playingSong = MediaPlayer.Queue.ActiveSong;
+                    // No break, so if the same song matched twice the last index wins; mindex
+                    // stays -1 when the active song is not in the library.
+                    for (int i = 0; i < library.Songs.Count; i++)
+                    {
+                        if (library.Songs[i] == _playingSong)
+                        {
+                            mindex = i;
+                        }
+                    }
                     // A return from the lyric search page lands here with "Lyric=id,title,artist"
-                    // while the current song keeps playing, so only the lyric is fetched.
+                    // while the current song keeps playing, so the chosen lyric is fetched for it.
                     if (NavigationContext.QueryString.ContainsKey("Lyric"))
                     {
                         string[] lrcinfo = NavigationContext.QueryString["Lyric"].Split(',');
@@ -129,16 +140,6 @@ namespace Winplayer
                     }
                     else
                     {
-                        _playingSong = MediaPlayer.Queue.ActiveSong;
-                        // No break, so if the same song matched twice the last index wins; mindex
-                        // stays -1 when the active song is not in the library.
-                        for (int i = 0; i < library.Songs.Count; i++)
-                        {
-                            if (library.Songs[i] == _playingSong)
-                            {
-                                mindex = i;
-                            }
-                        }
                         loadprogress.Visibility = Visibility.Visible;
                         if (LyricManager.IsLyricExsit(_playingSong.Name))
                         {
@@ -297,6 +298,7 @@ namespace Winplayer
             {
                 SongName.Text = _playingSong.Name;
                 ArtistName.Text = _playingSong.Artist.Name;
+                ticks = _playingSong.Duration.Ticks;
             }
             System.IO.Stream stream = _playingSong != null ? _playingSong.Album.GetAlbumArt() : null;
             if (stream == null)
@@ -339,8 +341,8 @@ namespace Winplayer
             {
                 MediaHistoryItem mediaHistoryItem = new MediaHistoryItem();
                 mediaHistoryItem.Title = _playingSong.Name;
-                // The history item opens the app again with PlayerContext naming the song, not a
-                // file source.
+                // The history item opens the app again with PlayerContext holding the song's 1-based
+                // library number, which OnNavigatedTo reads, not a file source.
                 mediaHistoryItem.Source = "";
                 mediaHistoryItem.ImageStream = _playingSong.Album.GetThumbnail();
                 if (mediaHistoryItem.ImageStream == null)
@@ -348,7 +350,7 @@ namespace Winplayer
                     System.Windows.Resources.StreamResourceInfo streamInfo = Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative));
                     mediaHistoryItem.ImageStream = streamInfo.Stream;
                 }
-                mediaHistoryItem.PlayerContext[_playSongKey] = _playingSong.Name;
+                mediaHistoryItem.PlayerContext[_playSongKey] = (mindex + 1).ToString();
                 MediaHistory mediaHistory = MediaHistory.Instance;
                 mediaHistory.WriteRecentPlay(mediaHistoryItem);
             }
@@ -373,8 +375,8 @@ namespace Winplayer
         {
             if (_playingSong != null)
             {
-                // Resumes only a pause made from this page; previous and next clear IsPause so a
-                // paused player starts the new song instead.
+                // Resumes a pause; previous, next and a chosen song clear IsPause so a paused
+                // player starts the new song instead.
                 if (MediaPlayer.State == MediaState.Paused && IsPause)
                 {
                     MediaPlayer.Resume();
