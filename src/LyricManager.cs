@@ -31,7 +31,7 @@ namespace Winplayer
 
         public static void GetLyricInforList(string title, string artist, DownloadStringCompletedEventHandler handler)
         {
-            Download(string.Format("search?title={0}&artist={1}", Uri.EscapeDataString(title), Uri.EscapeDataString(artist)), handler);
+            Download("search?title={0}&artist={1}", handler, title, artist);
         }
 
         public static List<LyricInfor> DealWithXmlString(string xml)
@@ -49,15 +49,15 @@ namespace Winplayer
         /// </summary>
         public static void DownloadLyric(string[] lyric, DownloadStringCompletedEventHandler handler)
         {
-            Download(string.Format("download?id={0}&title={1}&artist={2}", Uri.EscapeDataString(lyric[0]), Uri.EscapeDataString(lyric[1]), Uri.EscapeDataString(lyric[2])), handler);
+            Download("download?id={0}&title={1}&artist={2}", handler, lyric);
         }
 
-        private static void Download(string query, DownloadStringCompletedEventHandler handler)
+        private static void Download(string query, DownloadStringCompletedEventHandler handler, params string[] values)
         {
             WebClient client = new WebClient();
             client.Encoding = Encoding.UTF8;
             client.DownloadStringCompleted += handler;
-            client.DownloadStringAsync(new Uri(Server + query));
+            client.DownloadStringAsync(new Uri(Server + string.Format(query, values.Select(v => (object)Uri.EscapeDataString(v)).ToArray())));
         }
 
         public static bool IsLyricExsit(string name)

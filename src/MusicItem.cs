@@ -2,9 +2,7 @@ using System.Windows.Media.Imaging;
 
 namespace Winplayer
 {
-    /// <summary>
-    /// One row of the song list, as MainContent fills it from the library.
-    /// </summary>
+    /// <summary>One row of the song list.</summary>
     public class MusicItem
     {
         public string Number { get; set; }

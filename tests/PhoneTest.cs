@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
 using System.Net.Sockets;
-using System.Windows.Controls;
 using Microsoft.Xna.Framework.Media;
 using Phone;
 using Xunit;
@@ -12,17 +11,15 @@ using Xunit;
 
 namespace Winplayer.Tests
 {
-    /// <summary>
-    /// Each test: a music folder and lyric server of the tests' own, an empty lyric store, the player
-    /// stopped, the console captured; then the app launched on the host.
-    /// </summary>
+    // Each test: the tests' own music and lyric server, an empty lyric store, the player stopped.
     public abstract class PhoneTest
     {
         protected static readonly string Music = Folder("music", "songs.txt",
-            "Alpha|Ann|One|0:30\nBeta|Ann|One|0:40\n晨光|小林|Two|0:50", "One.jpg", "art");
+            "Alpha|Ann|One|0:30\nBeta|Ann|One|0:40\n晨光|小林|Two|0:50\nDawn|Bo|Two|0:01", "One.jpg", "art");
         private static readonly string Lyrics = Folder("lrc", "1.lrc",
             "[ti:晨光]\n[ar:小林]\n[00:00.50]天亮了\n[00:01.20][00:02.00]走吧", "2.lrc", "[ti:晨光]\n[ar:合唱团]\n[00:01.00]合唱");
-        protected static readonly string LyricServer = StartServer();
+        private static readonly string LyricServer = FreeAddress();
+        private static readonly object Server = global::LyricServer.Server.Start(Lyrics, LyricServer);
         protected readonly StringWriter Output = new StringWriter();
         protected Host Host;
 
@@ -35,10 +32,7 @@ namespace Winplayer.Tests
             MediaPlayer.Stop();
         }
 
-        protected Host Launch(string query = null)
-        {
-            return Host = new Host(query);
-        }
+        protected void Launch(string query = null) => Host = new Host(query);
 
         protected void Do(params string[] actions)
         {
@@ -48,11 +42,20 @@ namespace Winplayer.Tests
             }
         }
 
-        protected string Text(string name)
+        protected string Show => Host.Show();
+
+        // Runs the app until the page or the console shows the text, for 5 s at most.
+        protected void WaitFor(string text)
         {
-            object element = Host.Page.FindName(name);
-            return element is TextBox box ? box.Text : ((TextBlock)element).Text;
+            for (int i = 0; i < 100 && !(Show + Output).Contains(text); i++)
+            {
+                Do("wait 50");
+            }
         }
+
+        protected static Song Active => MediaPlayer.Queue.ActiveSong;
+
+        protected string Text(string name) => ((dynamic)Host.Page.FindName(name)).Text;
 
         protected static string FreeAddress()
         {
@@ -61,13 +64,6 @@ namespace Winplayer.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return "http://localhost:" + port + "/";
-        }
-
-        private static string StartServer()
-        {
-            string address = FreeAddress();
-            global::LyricServer.Server.Start(Lyrics, address);
-            return address;
         }
 
         private static string Folder(string name, params string[] files)

@@ -18,7 +18,6 @@ namespace LyricServer
         public static void Main(string[] args)
         {
             Start(args.Length > 0 ? args[0] : "stubs/LyricServer/lrc", "http://localhost:8520/");
-            Console.WriteLine("lyric server on http://localhost:8520/");
             Thread.Sleep(Timeout.Infinite);
         }
 

@@ -41,9 +41,6 @@ namespace Phone
             }
         }
 
-        /// <summary>
-        /// tap TEXT, type NAME TEXT, enter NAME, select NAME N, back, wait MS, show.
-        /// </summary>
         public void Do(string line)
         {
             string[] words = line.Split(' ', 3);

@@ -27,8 +27,7 @@ namespace Microsoft.Phone.Controls
 
         public bool Navigate(Uri source) => Service.Navigate(source);
 
-        // The Back key: the page may cancel it; else the frame goes back, or from the first page the
-        // app closes.
+        // The Back key: the page may cancel it; else the frame goes back.
         internal void BackKey()
         {
             CancelEventArgs e = new CancelEventArgs();
@@ -36,10 +35,6 @@ namespace Microsoft.Phone.Controls
             if (!e.Cancel && Service.Pages.Count > 1)
             {
                 Service.GoBack();
-            }
-            else if (!e.Cancel)
-            {
-                Console.WriteLine("-> (closed)");
             }
         }
     }
@@ -84,7 +79,7 @@ namespace Microsoft.Devices
         // Prints the item; the phone launches the app with its PlayerContext as the query.
         public void WriteRecentPlay(MediaHistoryItem item)
         {
-            Console.WriteLine("[history] " + item.Title + " " + string.Join("&", item.PlayerContext.Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value))));
+            Console.WriteLine("[history] " + item.Title + " " + string.Join("&", item.PlayerContext.Select(p => p.Key + "=" + p.Value)));
         }
     }
 }

@@ -26,9 +26,7 @@ namespace System.Windows
 
     public enum HorizontalAlignment
     {
-        Left,
-        Center,
-        Right
+        Center
     }
 
     public class RoutedEventArgs : EventArgs
@@ -324,7 +322,6 @@ namespace System.Windows.Controls
     public class ProgressBar : Control
     {
         public double Value { get; set; }
-        public double Maximum { get; set; } = 100;
     }
 
     public class Image : FrameworkElement
