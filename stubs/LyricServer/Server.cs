@@ -46,19 +46,20 @@ namespace LyricServer
         {
             var query = HttpUtility.ParseQueryString(context.Request.Url.Query);
             string path = context.Request.Url.AbsolutePath, body = null;
+            string file = Path.Combine(folder, Path.GetFileName(query["id"] ?? "") + ".lrc");
             if (path.EndsWith("/search"))
             {
                 body = new XElement("result",
-                    from file in Directory.GetFiles(folder, "*.lrc")
-                    let text = File.ReadAllText(file)
+                    from lrc in Directory.GetFiles(folder, "*.lrc")
+                    let text = File.ReadAllText(lrc)
                     let title = Tag(text, "ti")
                     let artist = Tag(text, "ar")
                     where Contains(title, query["title"]) && Contains(artist, query["artist"])
-                    select new XElement("lrc", new XAttribute("id", Path.GetFileNameWithoutExtension(file)), new XAttribute("title", title), new XAttribute("artist", artist))).ToString();
+                    select new XElement("lrc", new XAttribute("id", Path.GetFileNameWithoutExtension(lrc)), new XAttribute("title", title), new XAttribute("artist", artist))).ToString();
             }
-            else if (path.EndsWith("/download") && File.Exists(Path.Combine(folder, Path.GetFileName(query["id"] ?? "") + ".lrc")))
+            else if (path.EndsWith("/download") && File.Exists(file))
             {
-                body = File.ReadAllText(Path.Combine(folder, Path.GetFileName(query["id"]) + ".lrc"));
+                body = File.ReadAllText(file);
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body ?? "not found");
             context.Response.StatusCode = body == null ? 404 : 200;
