@@ -54,6 +54,7 @@ namespace Winplayer
                     {
                         BitmapImage img = new BitmapImage();
                         img.SetSource(stream);
+                        stream.Dispose();
                         dictionary.Add(song.Album.Name, img);
                         item.AlbumArtImage = dictionary[song.Album.Name];
                     }

@@ -41,7 +41,7 @@ namespace Winplayer
             {
                 // Lyric sync runs only while lyrics are loaded and the highlighted row is not the
                 // last one, so rows[rowindex + 1] always exists inside this block.
-                if (rows != null && rows.Count != rowindex + 1)
+                if (rows != null && rows.Count > rowindex + 1)
                 {
                     if (MediaPlayer.State == MediaState.Playing)
                     {
@@ -53,7 +53,7 @@ namespace Winplayer
                             // Between row changes the view creeps down by 123 divided by the gap
                             // to the next row, so shorter gaps give bigger steps; a gap of 300
                             // moves 0.41 pixels per tick.
-                            table.ScrollToVerticalOffset(table.VerticalOffset + 123.0 / (rows[rowindex + 1].time - rows[rowindex].time));
+                            table.ScrollToVerticalOffset(table.VerticalOffset + 123.0 / Math.Max(1, rows[rowindex + 1].time - rows[rowindex].time));
                         }
                         else
                         {
@@ -101,7 +101,7 @@ namespace Winplayer
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             MediaLibrary library = new MediaLibrary();
-            if (NavigationContext.QueryString.ContainsKey(_playSongKey))
+            if (NavigationContext.QueryString.ContainsKey(_playSongKey) && e.NavigationMode != NavigationMode.Back)
             {
                 string currentSongIndex = NavigationContext.QueryString[_playSongKey];
                 // The query value is the 1-based Number shown in the song list, so 1 is subtracted
@@ -125,9 +125,11 @@ namespace Winplayer
                             mindex = i;
                         }
                     }
+                    tablepanel.Children.Clear();
+                    rows = null;
                     // A return from the lyric search page lands here with "Lyric=id,title,artist"
                     // while the current song keeps playing, so the chosen lyric is fetched for it.
-                    if (NavigationContext.QueryString.ContainsKey("Lyric"))
+                    if (NavigationContext.QueryString.ContainsKey("Lyric") && e.NavigationMode != NavigationMode.Back)
                     {
                         string[] lrcinfo = NavigationContext.QueryString["Lyric"].Split(',');
                         // A title or artist that itself holds a comma gives more than three parts,
@@ -260,6 +262,7 @@ namespace Winplayer
             if (_historyItemLaunch)
             {
                 PlaySong();
+                _historyItemLaunch = false;
             }
         }
 
@@ -284,6 +287,7 @@ namespace Winplayer
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                    loadprogress.Visibility = Visibility.Collapsed;
                 }
             }
         }
@@ -387,6 +391,7 @@ namespace Winplayer
                     // The old lyric rows go before new ones are built, keeping the padding offset
                     // of 5 right.
                     tablepanel.Children.Clear();
+                    rows = null;
                     loadprogress.Visibility = Visibility.Visible;
                     if (LyricManager.IsLyricExsit(_playingSong.Name))
                     {
@@ -458,7 +463,10 @@ namespace Winplayer
         {
             // Title and artist are escaped because names may hold &, = or spaces that would split
             // the query string.
-            this.NavigationService.Navigate(new Uri(string.Format("/LyricSearch.xaml?Title={0}&Artist={1}", Uri.EscapeDataString(_playingSong.Name), Uri.EscapeDataString(_playingSong.Artist.Name)), UriKind.Relative));
+            if (_playingSong != null)
+            {
+                this.NavigationService.Navigate(new Uri(string.Format("/LyricSearch.xaml?Title={0}&Artist={1}", Uri.EscapeDataString(_playingSong.Name), Uri.EscapeDataString(_playingSong.Artist.Name)), UriKind.Relative));
+            }
         }
         private void About_Click(object sender, EventArgs e)
         {

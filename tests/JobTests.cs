@@ -28,17 +28,7 @@ namespace Winplayer.Tests
             MediaLibrary.Folder = Directory.CreateTempSubdirectory().FullName;
             Launch();
             Assert.Equal("no songs in library", Text("SongName"));
-        }
-
-        [Fact]
-        public void Job1StartWhilePlayingShowsThatSongAndItsLyric()
-        {
-            Launch("playSong=3");
-            WaitFor("* 天亮了");
-            Launch();
-            Assert.Contains("SongName: 晨光", Show);
-            Assert.Contains("* 天亮了", Show);
-            Assert.Contains("[暂停]", Show);
+            Do("tap 歌词");
         }
 
         [Fact]
@@ -95,8 +85,10 @@ namespace Winplayer.Tests
             WaitFor("* 走吧");
             Assert.Contains("    天亮了\n  * 走吧\n    走吧\n", Show);
             LyricManager.Server = FreeAddress();
-            Do("tap 上一首", "tap 下一首");
+            LyricManager.StoreLyric("", "Dawn");
+            Do("tap 上一首", "wait 2100", "tap 下一首");
             Assert.Contains("  * 天亮了\n", Show);
+            Do("tap 下一首", "wait 100");
         }
 
         [Fact]
@@ -130,14 +122,18 @@ namespace Winplayer.Tests
             WaitFor("* 天亮了");
             Assert.Equal("晨光 晨光 Playing", Text("SongName") + " " + Active.Name + " " + MediaPlayer.State);
             Assert.Contains("* 天亮了", Show);
+            Do("tap 上一首", "tap 暂停", "tap 关于", "back");
+            Assert.Equal("Beta Beta Paused", Text("SongName") + " " + Active.Name + " " + MediaPlayer.State);
         }
 
         [Fact]
         public void Job9HomeShowsWhatIsPlaying()
         {
-            Launch("playSong=2");
+            Launch("playSong=3");
+            WaitFor("* 天亮了");
             Do("tap 列表", "tap 主页");
-            Assert.StartsWith("/PlayPage.xaml\nSongName: Beta\n", Show);
+            Assert.StartsWith("/PlayPage.xaml\nSongName: 晨光\n", Show);
+            Assert.Contains("* 天亮了", Show);
             Assert.Contains("[暂停]", Show);
         }
 

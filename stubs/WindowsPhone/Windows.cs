@@ -383,8 +383,15 @@ namespace System.Windows.Controls
 
 namespace System.Windows.Navigation
 {
+    public enum NavigationMode
+    {
+        New,
+        Back
+    }
+
     public class NavigationEventArgs : EventArgs
     {
+        public NavigationMode NavigationMode { get; internal set; }
     }
 
     public class NavigationContext
@@ -413,7 +420,7 @@ namespace System.Windows.Navigation
                     page.NavigationContext.QueryString[kv[0]] = Uri.UnescapeDataString(kv[1]);
                 }
                 Pages.Push(page);
-                Arrive(page);
+                Arrive(page, NavigationMode.New);
             });
             return true;
         }
@@ -423,14 +430,14 @@ namespace System.Windows.Navigation
             Dispatcher.BeginInvoke(() =>
             {
                 Pages.Pop();
-                Arrive(Pages.Peek());
+                Arrive(Pages.Peek(), NavigationMode.Back);
             });
         }
 
-        private static void Arrive(Page page)
+        private static void Arrive(Page page, NavigationMode mode)
         {
             Console.WriteLine("-> " + page.Source);
-            page.OnNavigatedTo(new NavigationEventArgs());
+            page.OnNavigatedTo(new NavigationEventArgs { NavigationMode = mode });
             page.RaiseLoaded();
         }
     }
