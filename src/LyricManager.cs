@@ -57,7 +57,7 @@ namespace Winplayer
             WebClient client = new WebClient();
             client.Encoding = Encoding.UTF8;
             client.DownloadStringCompleted += handler;
-            client.DownloadStringAsync(new Uri(Server + string.Format(query, values.Select(v => (object)Uri.EscapeDataString(v)).ToArray())));
+            client.DownloadStringAsync(new Uri(Server + string.Format(query, values.Select(v => Uri.EscapeDataString(v)).ToArray())));
         }
 
         public static bool IsLyricExsit(string name)

@@ -4,7 +4,6 @@ using System.Windows.Media.Imaging;
 using Microsoft.Xna.Framework.Media;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using System.Windows.Resources;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Phone.Shell; 
@@ -23,9 +22,8 @@ namespace Winplayer
         {
             InitializeComponent();
             dictionary = new Dictionary<string, BitmapImage>();
-            StreamResourceInfo streamInfo = Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative));
             BitmapImage BitmapImage = new BitmapImage();
-            BitmapImage.SetSource(streamInfo.Stream);
+            BitmapImage.SetSource(Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative)).Stream);
             // Shared fallback picture for albums without a thumbnail, under its own key.
             dictionary.Add("defaultiamge",BitmapImage);
             list = new List<MusicItem>();

@@ -103,10 +103,9 @@ namespace Winplayer
             MediaLibrary library = new MediaLibrary();
             if (NavigationContext.QueryString.ContainsKey(_playSongKey) && e.NavigationMode != NavigationMode.Back)
             {
-                string currentSongIndex = NavigationContext.QueryString[_playSongKey];
                 // The query value is the 1-based Number shown in the song list, so 1 is subtracted
                 // to index the library.
-                mindex = int.Parse(currentSongIndex) - 1;
+                mindex = int.Parse(NavigationContext.QueryString[_playSongKey]) - 1;
                 _playingSong = library.Songs[mindex];
                 _historyItemLaunch = true;
                 IsPause = false;
@@ -165,10 +164,9 @@ namespace Winplayer
                 {
                     // With nothing playing and no song chosen, a random library song is picked so
                     // the page has something to show.
-                    Random rnd = new Random();
                     if (library.Songs.Count > 0)
                     {
-                        mindex = rnd.Next(library.Songs.Count);
+                        mindex = new Random().Next(library.Songs.Count);
                         _playingSong = library.Songs[mindex];
                     }
                     else
@@ -307,8 +305,7 @@ namespace Winplayer
             System.IO.Stream stream = _playingSong != null ? _playingSong.Album.GetAlbumArt() : null;
             if (stream == null)
             {
-                System.Windows.Resources.StreamResourceInfo streamInfo = Application.GetResourceStream(new Uri("Images/defaultbig.jpg", UriKind.Relative));
-                stream = streamInfo.Stream;
+                stream = Application.GetResourceStream(new Uri("Images/defaultbig.jpg", UriKind.Relative)).Stream;
             }
             BitmapImage img = new BitmapImage();
             img.SetSource(stream);
@@ -351,12 +348,10 @@ namespace Winplayer
                 mediaHistoryItem.ImageStream = _playingSong.Album.GetThumbnail();
                 if (mediaHistoryItem.ImageStream == null)
                 {
-                    System.Windows.Resources.StreamResourceInfo streamInfo = Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative));
-                    mediaHistoryItem.ImageStream = streamInfo.Stream;
+                    mediaHistoryItem.ImageStream = Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative)).Stream;
                 }
                 mediaHistoryItem.PlayerContext[_playSongKey] = (mindex + 1).ToString();
-                MediaHistory mediaHistory = MediaHistory.Instance;
-                mediaHistory.WriteRecentPlay(mediaHistoryItem);
+                MediaHistory.Instance.WriteRecentPlay(mediaHistoryItem);
             }
         }
 
