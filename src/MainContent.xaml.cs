@@ -22,10 +22,10 @@ namespace Winplayer
         {
             InitializeComponent();
             dictionary = new Dictionary<string, BitmapImage>();
-            BitmapImage BitmapImage = new BitmapImage();
-            BitmapImage.SetSource(Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative)).Stream);
+            BitmapImage defaultImage = new BitmapImage();
+            defaultImage.SetSource(Application.GetResourceStream(new Uri("Images/default.jpg", UriKind.Relative)).Stream);
             // Shared fallback picture for albums without a thumbnail, under its own key.
-            dictionary.Add("defaultiamge",BitmapImage);
+            dictionary.Add("defaultiamge",defaultImage);
             list = new List<MusicItem>();
             MediaLibrary library = new MediaLibrary();
             int number = 0;

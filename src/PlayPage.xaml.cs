@@ -320,19 +320,19 @@ namespace Winplayer
         {
             // The play/pause toggle is the second application bar button, and its text doubles as
             // its state, read in playorpause_Click.
-            ApplicationBarIconButton prevButton = base.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
-            prevButton.IconUri = new Uri("Images/pause.png", UriKind.Relative);
-            prevButton.Text = "暂停";
+            ApplicationBarIconButton playorpauseButton = base.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
+            playorpauseButton.IconUri = new Uri("Images/pause.png", UriKind.Relative);
+            playorpauseButton.Text = "暂停";
             switch (MediaPlayer.State)
             {
                 case MediaState.Playing:
-                    prevButton.IconUri = new Uri("Images/pause.png", UriKind.Relative);
-                    prevButton.Text = "暂停";
+                    playorpauseButton.IconUri = new Uri("Images/pause.png", UriKind.Relative);
+                    playorpauseButton.Text = "暂停";
                     break;
                 case MediaState.Paused:
                 case MediaState.Stopped:
-                    prevButton.IconUri = new Uri("Images/play.png", UriKind.Relative);
-                    prevButton.Text = "播放";
+                    playorpauseButton.IconUri = new Uri("Images/play.png", UriKind.Relative);
+                    playorpauseButton.Text = "播放";
                     break;
             }
         }
@@ -405,9 +405,9 @@ namespace Winplayer
                         LyricManager.GetLyricInforList(_playingSong.Name, _playingSong.Artist.Name, new DownloadStringCompletedEventHandler(lyriclist_DownloadStringCompleted));
                     }
                 }
-                ApplicationBarIconButton prevButton = base.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
-                prevButton.IconUri = new Uri("Images/pause.png", UriKind.Relative);
-                prevButton.Text = "暂停";
+                ApplicationBarIconButton playorpauseButton = base.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
+                playorpauseButton.IconUri = new Uri("Images/pause.png", UriKind.Relative);
+                playorpauseButton.Text = "暂停";
             }
         }
 
@@ -417,9 +417,9 @@ namespace Winplayer
             {
                 MediaPlayer.Pause();
                 IsPause = true;
-                ApplicationBarIconButton prevButton = base.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
-                prevButton.IconUri = new Uri("Images/play.png", UriKind.Relative);
-                prevButton.Text = "播放";
+                ApplicationBarIconButton playorpauseButton = base.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
+                playorpauseButton.IconUri = new Uri("Images/play.png", UriKind.Relative);
+                playorpauseButton.Text = "播放";
             }
         }
         private void playlist_Click(object sender, EventArgs e)
