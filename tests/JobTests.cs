@@ -8,11 +8,11 @@ using Xunit;
 
 namespace Winplayer.Tests
 {
-    // One test a job of JOBS.md, driven as the host drives the app.
+    // One test a job of the app, driven as the host drives it.
     public class JobTests : PhoneTest
     {
         [Fact]
-        public void Job1StartShowsARandomSongWithArtAndPlayButton()
+        public void StartShowsARandomSongWithArtAndPlayButton()
         {
             Launch();
             Song song = new MediaLibrary().Songs.Single(s => s.Name == Text("SongName"));
@@ -23,7 +23,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job1StartWithAnEmptyLibrarySaysSo()
+        public void StartWithAnEmptyLibrarySaysSo()
         {
             MediaLibrary.Folder = Directory.CreateTempSubdirectory().FullName;
             Launch();
@@ -32,7 +32,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job2PlayPauseAndResumeTheShownSong()
+        public void PlayPauseAndResumeTheShownSong()
         {
             Launch();
             Do("tap 播放", "wait 300");
@@ -48,7 +48,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job2TheButtonFollowsThePlayerToTheSongsEnd()
+        public void TheButtonFollowsThePlayerToTheSongsEnd()
         {
             Launch("playSong=4");
             Do("wait 1200");
@@ -56,7 +56,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job3PreviousAndNextInLibraryOrderWithTheirOwnLength()
+        public void PreviousAndNextInLibraryOrderWithTheirOwnLength()
         {
             Launch("playSong=1");
             Do("tap 下一首", "wait 300");
@@ -67,7 +67,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job4PlaybackTime()
+        public void PlaybackTime()
         {
             Launch("playSong=1");
             Do("wait 1100");
@@ -76,7 +76,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job5LyricIsFetchedStoredShownInOrderAndFollowsTheSong()
+        public void LyricIsFetchedStoredShownInOrderAndFollowsTheSong()
         {
             Launch("playSong=3");
             WaitFor("* 天亮了");
@@ -92,7 +92,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job6SongListShowsEverySong()
+        public void SongListShowsEverySong()
         {
             Launch();
             Do("tap 列表");
@@ -102,7 +102,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job7SearchFiltersByTitleAndBackShowsAll()
+        public void SearchFiltersByTitleAndBackShowsAll()
         {
             Launch();
             Do("tap 列表", "tap 搜索");
@@ -115,7 +115,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job8ChoosingASongPlaysIt()
+        public void ChoosingASongPlaysIt()
         {
             Launch("playSong=1");
             Do("tap 暂停", "tap 列表", "select playlist 2");
@@ -127,7 +127,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job9HomeShowsWhatIsPlaying()
+        public void HomeShowsWhatIsPlaying()
         {
             Launch("playSong=3");
             WaitFor("* 天亮了");
@@ -138,7 +138,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job10ChosenLyricIsStoredAndShownForThePlayingSong()
+        public void ChosenLyricIsStoredAndShownForThePlayingSong()
         {
             Launch("playSong=3");
             WaitFor("* 天亮了");
@@ -155,7 +155,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job11About()
+        public void AboutOpensFromThePlayer()
         {
             Launch();
             Do("tap 关于");
@@ -163,7 +163,7 @@ namespace Winplayer.Tests
         }
 
         [Fact]
-        public void Job12HistoryItemLaunchPlaysThatSong()
+        public void HistoryItemLaunchPlaysThatSong()
         {
             Launch("playSong=2");
             Do("tap 暂停", "tap 播放");
